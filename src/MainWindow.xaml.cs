@@ -619,9 +619,7 @@ namespace RD06.Configure
                     MessageBox.Show($"015 : IP is error (must < 26 chars)", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                     return false;
                 }
-                // Only the upper bound is checked. The [1,65535] in the message is not enforced at
-                // the low end.
-                if (Convert.ToInt32(txt_015_Port.Text.ToString()) > 65535)
+                if (Convert.ToInt32(txt_015_Port.Text.ToString()) < 1 || Convert.ToInt32(txt_015_Port.Text.ToString()) > 65535)
                 {
                     MessageBox.Show($"015 : Port is error [1,65535]", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                     return false;
@@ -874,7 +872,7 @@ namespace RD06.Configure
                                 }));
                             }
                         }
-                        tmp = StringUtil.Find(Buffer.ToString().Replace(" ", ""), "GSM Version:", "\r\n", false);
+                        tmp = StringUtil.Find(Buffer.ToString().Replace(" ", ""), "GSMVersion:", "\r\n", false);
                         if (!string.IsNullOrEmpty(tmp))
                         {
                             DeviceVersion = tmp;
@@ -1438,9 +1436,7 @@ namespace RD06.Configure
                 Microsoft.Win32.SaveFileDialog svd = new SaveFileDialog();
                 svd.Title = "Save File";
                 svd.Filter = "File（.txt）|*.txt|All File|*.*";
-                // The "hh" pattern is a 12-hour clock, so morning and evening logs from the same
-                // date can share a time component.
-                svd.FileName = "Log_" + DateTime.Now.ToString("yyyyMMdd_hhmmss") + ".txt";
+                svd.FileName = "Log_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt";
                 if (svd.ShowDialog() == true)
                 {
                     StreamWriter sw1 = new StreamWriter(svd.FileName);

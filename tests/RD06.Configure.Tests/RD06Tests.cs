@@ -59,36 +59,6 @@ namespace RD06.Configure.Tests
         }
 
         [Fact]
-        public void WriteOnePutsThePasswordInPlaceAndHearsSuccess()
-        {
-            using var link = new DeviceLink();
-            link.Config.Password = "123456";
-            Command command = link.Config.GetCommand("018");
-            command.ModifyCommandContent("*$$$$$$,018,60#");
-            link.Config.WriteConfig(command);
-            Assert.Equal("*123456,018,60#", link.Expect("#"));
-
-            link.Answer("ComdType:018\r\nCMD OK\r\n");
-
-            Assert.Equal(new[] { ("018", true) }, link.Writes);
-        }
-
-        [Fact]
-        public void TagAddIsAnsweredUnder147()
-        {
-            using var link = new DeviceLink();
-            link.Config.Password = "123456";
-            var command = new Command { CommandID = "147" };
-            command.ModifyCommandContent("*$$$$$$,144,0,3,CCCCCCCC#");
-            link.Config.WriteConfig(command);
-            Assert.Equal("*123456,144,0,3,CCCCCCCC#", link.Expect("#"));
-
-            link.Answer("ComdType:147\r\nCMD OK\r\n");
-
-            Assert.Equal(new[] { ("147", true) }, link.Writes);
-        }
-
-        [Fact]
         public void RawCommandIsSentAsTypedAndReportedAtOnce()
         {
             using var link = new DeviceLink();
@@ -110,17 +80,21 @@ namespace RD06.Configure.Tests
             Assert.Null(ConfigFactory.GetConfigInstantiation(null, null, null));
         }
 
+        // Write one (018), the tag list (144 answered under 147), and the rules of the reply.
         [Theory]
-        [InlineData("990", "CMD OK\r\n", true)]
-        [InlineData("018", "ComdType:018\r\nThe command formart is error!\r\nCMD OK\r\n", false)]
-        [InlineData("018", "The password is error!\r\nCMD OK\r\n", false)]
-        public void WriteReplySaysSuccessOrFailure(string id, string reply, bool status)
+        [InlineData("018", "*$$$$$$,018,60#", "*123456,018,60#", "ComdType:018\r\nCMD OK\r\n", true)]
+        [InlineData("147", "*$$$$$$,144,0,3,CCCCCCCC#", "*123456,144,0,3,CCCCCCCC#", "ComdType:147\r\nCMD OK\r\n", true)]
+        [InlineData("990", "*$$$$$$,990,099#", "*123456,990,099#", "CMD OK\r\n", true)]
+        [InlineData("018", "*$$$$$$,018,60#", "*123456,018,60#", "ComdType:018\r\nThe command formart is error!\r\nCMD OK\r\n", false)]
+        [InlineData("018", "*$$$$$$,018,60#", "*123456,018,60#", "The password is error!\r\nCMD OK\r\n", false)]
+        public void WritePutsThePasswordInPlaceAndHearsTheResult(string id, string content, string sent, string reply, bool status)
         {
             using var link = new DeviceLink();
-            Command command = link.Config.GetCommand(id);
-            command.ModifyCommandContent("*$$$$$$," + id + "#");
+            link.Config.Password = "123456";
+            var command = new Command { CommandID = id };
+            command.ModifyCommandContent(content);
             link.Config.WriteConfig(command);
-            link.Expect("#");
+            Assert.Equal(sent, link.Expect("#"));
 
             link.Answer(reply);
 

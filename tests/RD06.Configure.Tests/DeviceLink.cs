@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Threading;
 using RD06.Configure.Config;
-using RD06.Configure.Config.Protocol;
 using RD06.Configure.Model;
 using WXJ.SerialPort;
 
@@ -19,7 +17,7 @@ namespace RD06.Configure.Tests
     /// </summary>
     public sealed class DeviceLink : IConfigListener, IDisposable
     {
-        public const int Deadline = 5000;
+        private const int Deadline = 5000;
         private readonly Process _Socat;
         private readonly System.IO.Ports.SerialPort _Device;
         private readonly StringBuilder _Received = new StringBuilder();
@@ -103,7 +101,7 @@ namespace RD06.Configure.Tests
 
         public void Dispose()
         {
-            try { Port.Dispose(""); } catch { }
+            Port.Dispose("");
             _Device.Close();
             _Socat.Kill();
             _Socat.WaitForExit();

@@ -214,18 +214,6 @@ namespace RD06.Configure
             {
                 return;
             }
-            // In a full read, the 600 reply is taken as the end of the sequence. It sets the flag
-            // that ReadAllConfig polls, and it returns before the 600 content is stored, so the
-            // form is refreshed from the contents already held.
-            if (IsAllReading && commandID == "600")
-            {
-
-                IsExecuteSucceed = true;
-                ShowAllConfig();
-                MessageBox.Show("Read Successful", "Message", MessageBoxButton.OK, MessageBoxImage.Information);
-                return;
-            }
-
             this.Dispatcher.Invoke(new Action(() =>
             {
                 try
@@ -244,6 +232,17 @@ namespace RD06.Configure
                     LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString());
                 }
             }));
+
+            // In a full read, the 600 reply is taken as the end of the sequence. It sets the flag
+            // that ReadAllConfig polls.
+            if (IsAllReading && commandID == "600")
+            {
+
+                IsExecuteSucceed = true;
+                ShowAllConfig();
+                MessageBox.Show("Read Successful", "Message", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
 
             // A single read finishes on its first matching reply. IsReadingCommand is cleared
             // here, so a later reply is stored but shows no second dialog.

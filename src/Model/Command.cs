@@ -47,6 +47,7 @@ namespace RD06.Configure.Model
             {
                 if (value != _CommandContent)
                 {
+                    _CommandContent = value;
                     this.NotifyPropertyChanged("CommandContent");
                 }
             }
@@ -62,6 +63,7 @@ namespace RD06.Configure.Model
             {
                 if (value != _Status)
                 {
+                    _Status = value;
                     this.NotifyPropertyChanged("Status");
                 }
             }
@@ -76,6 +78,7 @@ namespace RD06.Configure.Model
             {
                 if (value != _StatusImage)
                 {
+                    _StatusImage = value;
                     this.NotifyPropertyChanged("StatusImage");
                 }
             }

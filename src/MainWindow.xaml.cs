@@ -340,9 +340,9 @@ namespace RD06.Configure
             }
             else
             {
-                // With no single write pending, a 001 reply is the answer to VerifyPassword's
-                // login check. Its status decides whether the connection continues.
-                if (commandID == "001")
+                // With no single or batch write pending, a 001 reply is the answer to
+                // VerifyPassword's login check. Its status decides whether the connection continues.
+                if (commandID == "001" && !IsAllWriting)
                 {
                     IsExecuteSucceed = status;
                     if (!status)
@@ -473,6 +473,7 @@ namespace RD06.Configure
                 }
                 catch (Exception ex)
                 {
+                    MultipleWrite_IsExit = true;
                 }
             });
             task.Start();
@@ -791,6 +792,7 @@ namespace RD06.Configure
                             // 001 body. The device therefore accepts it only if the password
                             // already matches.
                             cmd.ModifyCommandContent($"*{Password},001,{Password}#");
+                            cmd.ModifyStatus((int)ExecuteState.Writing);
                             break;
                         }
                     }
@@ -814,10 +816,10 @@ namespace RD06.Configure
                     }
                     else
                     {
-                        // A reply reporting a wrong password sets status to false as well, but
-                        // OnWriteConfig has already shown its own message. Only a timeout reaches
-                        // this dialog.
-                        if (status == false)
+                        // A reply reporting a wrong password marks the 001 command failed, and
+                        // OnWriteConfig has already shown its own message. Only a timeout, which
+                        // leaves it at Writing, reaches this dialog.
+                        if (cmd.Status == (int)ExecuteState.Writing)
                         {
                             MessageBox.Show("Read Failed", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
                         }
@@ -827,7 +829,8 @@ namespace RD06.Configure
                 }
                 catch (Exception ex)
                 {
-
+                    IsExecute = false;
+                    Stop();
                 }
             });
             task.Start();
@@ -900,7 +903,8 @@ namespace RD06.Configure
                 }
                 catch (Exception ex)
                 {
-
+                    IsExecute = false;
+                    Stop();
                 }
             });
             task.Start();
@@ -960,6 +964,11 @@ namespace RD06.Configure
                         }
                         catch (Exception ex)
                         {
+                            btnRead.Dispatcher.Invoke(new Action(() =>
+                            {
+                                IsAllReading = false;
+                                this.btnRead.IsEnabled = true;
+                            }));
                         }
                     });
                     task.Start();

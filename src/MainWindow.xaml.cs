@@ -797,14 +797,12 @@ namespace RD06.Configure
                         }
                     }
                     _Config.WriteConfig(cmd);
-                    bool status = false;
                     // The loop waits up to five seconds for OnWriteConfig to set IsExecuteSucceed.
                     for (int i = 0; i < 5; i++)
                     {
                         Thread.Sleep(1000);
                         if (IsExecuteSucceed)
                         {
-                            status = true;
                             break;
                         }
                     }

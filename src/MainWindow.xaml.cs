@@ -72,12 +72,12 @@ namespace RD06.Configure
             CommandList = new List<Command>();
             // The channel list holds "1" to "100". SelectedIndex is the 0-based tag index, and
             // SelectedValue is the channel number sent to the device.
-            String[] vs = new String[100];
-            for (int i = 0; i < vs.Length; i++)
+            String[] channels = new String[100];
+            for (int i = 0; i < channels.Length; i++)
             {
-                vs[i] = (i + 1) + "";
+                channels[i] = (i + 1) + "";
             }
-            this.cbb_147_ChannelID.ItemsSource = vs;
+            this.cbb_147_ChannelID.ItemsSource = channels;
         }
 
         public void LoadCOM()
@@ -149,15 +149,15 @@ namespace RD06.Configure
         /// Incoming data is ignored until OnRunning fires. Each chunk goes to the log window, to
         /// the shared Buffer used by ReadDeviceInfo, and to the protocol parser.
         /// </summary>
-        private void _SerialPort_OnRevData(string obj)
+        private void _SerialPort_OnRevData(string data)
         {
             try
             {
                 if (IsRunning)
                 {
-                    this.Dispatcher.Invoke(new AppendTextDelegate(this.InputLog), obj);
-                    Buffer.Append(obj);
-                    _Config.Analysis(obj);
+                    this.Dispatcher.Invoke(new AppendTextDelegate(this.InputLog), data);
+                    Buffer.Append(data);
+                    _Config.Analysis(data);
                 }
             }
             catch (Exception ex)
@@ -170,13 +170,13 @@ namespace RD06.Configure
         /// This is called when the port closes. The reference is cleared before Stop so that Stop
         /// does not dispose the port a second time.
         /// </summary>
-        private void _SerialPort_OnClosed(string obj)
+        private void _SerialPort_OnClosed(string message)
         {
             IsRunning = false;
             _SerialPort = null;
-            if (!string.IsNullOrEmpty(obj))
+            if (!string.IsNullOrEmpty(message))
             {
-                MessageBox.Show(obj, "Message", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(message, "Message", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             Stop();
         }
@@ -1108,16 +1108,16 @@ namespace RD06.Configure
                 {
                     labState.Content = "Write the configuration, please wait!";
                 }));
-                Command tmoCMD = null;
+                Command command = null;
                 foreach (Command item in CommandList)
                 {
                     if (item.CommandID == commandID)
                     {
-                        tmoCMD = item;
+                        command = item;
                         break;
                     }
                 }
-                this._Config.WriteConfig(tmoCMD);
+                this._Config.WriteConfig(command);
                 Task task = new Task(() =>
                 {
                     int delay = 10;
@@ -1212,12 +1212,12 @@ namespace RD06.Configure
                 {
                     labState.Content = "Write the configuration, please wait!";
                 }));
-                Command tmoCMD = new Command();
-                tmoCMD.CommandID = commandID;
+                Command command = new Command();
+                command.CommandID = commandID;
                 // Adding a tag sends 144 with the channel number from 1 to 100 (the combo value,
                 // not the index) and the 8-character ID. Replies are matched under the ID 147.
-                tmoCMD.ModifyCommandContent("*$$$$$$,144," + 0 + "," + cbb_147_ChannelID.SelectedValue.ToString() + "," + txt_147_TagID.Text.ToString().Trim() + "#");
-                this._Config.WriteConfig(tmoCMD);
+                command.ModifyCommandContent("*$$$$$$,144," + 0 + "," + cbb_147_ChannelID.SelectedValue.ToString() + "," + txt_147_TagID.Text.ToString().Trim() + "#");
+                this._Config.WriteConfig(command);
                 Task task = new Task(() =>
                 {
                     int delay = 10;
@@ -1284,12 +1284,12 @@ namespace RD06.Configure
                 {
                     labState.Content = "Write the configuration, please wait!";
                 }));
-                Command tmoCMD = new Command();
-                tmoCMD.CommandID = commandID;
+                Command command = new Command();
+                command.CommandID = commandID;
                 // Delete sends 145 for the selected channel only. The 8-character check above
                 // still applies, even though the ID is not sent.
-                tmoCMD.ModifyCommandContent("*$$$$$$,145," + 0 + "," + cbb_147_ChannelID.SelectedValue.ToString() + "#");
-                this._Config.WriteConfig(tmoCMD);
+                command.ModifyCommandContent("*$$$$$$,145," + 0 + "," + cbb_147_ChannelID.SelectedValue.ToString() + "#");
+                this._Config.WriteConfig(command);
                 Task task = new Task(() =>
                 {
                     int delay = 10;
@@ -1351,10 +1351,10 @@ namespace RD06.Configure
                 {
                     labState.Content = "Write the configuration, please wait!";
                 }));
-                Command tmoCMD = new Command();
-                tmoCMD.CommandID = commandID;
-                tmoCMD.ModifyCommandContent("*$$$$$$,146,1#");
-                this._Config.WriteConfig(tmoCMD);
+                Command command = new Command();
+                command.CommandID = commandID;
+                command.ModifyCommandContent("*$$$$$$,146,1#");
+                this._Config.WriteConfig(command);
                 Task task = new Task(() =>
                 {
                     int delay = 10;

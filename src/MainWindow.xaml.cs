@@ -93,7 +93,7 @@ namespace RD06.Configure
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, "Can't get a serial port information,error:" + ex.Message.ToString());
+                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, "Can't get a serial port information,error:" + ex.Message);
             }
         }
 
@@ -103,7 +103,7 @@ namespace RD06.Configure
             {
                 string com = cbbCom.SelectedValue.ToString();
                 int baudRate = 9600;
-                string strPassword = txtPassword.Text.ToString();
+                string strPassword = txtPassword.Text;
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     cbbCom.IsEnabled = false;
@@ -135,7 +135,7 @@ namespace RD06.Configure
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString());
+                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message);
                 MessageBox.Show("Connection device error!", "Message", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
@@ -162,7 +162,7 @@ namespace RD06.Configure
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString());
+                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message);
             }
         }
 
@@ -229,7 +229,7 @@ namespace RD06.Configure
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString());
+                    LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message);
                 }
             }));
 
@@ -295,7 +295,7 @@ namespace RD06.Configure
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString());
+                    LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message);
                 }
             }));
 
@@ -559,7 +559,7 @@ namespace RD06.Configure
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString());
+                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message);
             }
         }
 
@@ -574,18 +574,18 @@ namespace RD06.Configure
                 // layout that UpdateAllConfig writes.
                 if (commandID == "008")
                 {
-                    string cmd = cc.Split(',')[2].ToString();
+                    string cmd = cc.Split(',')[2];
                     string s = cmd.TrimEnd('#');
                     return s.Substring(index, 1);
                 }
                 else if (commandID == "147")
                 {
-                    string[] arrs = cc.Split('|')[1].ToString().Split(',');
-                    return arrs[index].ToString();
+                    string[] arrs = cc.Split('|')[1].Split(',');
+                    return arrs[index];
                 }
                 else
                 {
-                    string cmd = cc.Split(',')[index + 2].ToString();
+                    string cmd = cc.Split(',')[index + 2];
                     return cmd.TrimEnd('#');
                 }
             }
@@ -604,7 +604,7 @@ namespace RD06.Configure
         {
             try
             {
-                if (!Regex.IsMatch(txt_001_Password.Text.ToString(), @"^[0-9]{6}$"))
+                if (!Regex.IsMatch(txt_001_Password.Text, @"^[0-9]{6}$"))
                 {
                     MessageBox.Show($"001 : Password is error", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                     return false;
@@ -614,31 +614,31 @@ namespace RD06.Configure
                     MessageBox.Show($"004 : low power alarm voltage is error [250,420]", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                     return false;
                 }
-                if (txt_015_IP.Text.ToString().Length >= 26)
+                if (txt_015_IP.Text.Length >= 26)
                 {
                     MessageBox.Show($"015 : IP is error (must < 26 chars)", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                     return false;
                 }
-                if (Convert.ToInt32(txt_015_Port.Text.ToString()) < 1 || Convert.ToInt32(txt_015_Port.Text.ToString()) > 65535)
+                if (Convert.ToInt32(txt_015_Port.Text) < 1 || Convert.ToInt32(txt_015_Port.Text) > 65535)
                 {
                     MessageBox.Show($"015 : Port is error [1,65535]", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                     return false;
                 }
                 // A value of 0 is allowed for 018 in addition to the range [10,6000].
-                if (Convert.ToInt32(txt_018_Interval.Text.ToString()) !=0)
+                if (Convert.ToInt32(txt_018_Interval.Text) !=0)
                 {
-                    if (Convert.ToInt32(txt_018_Interval.Text.ToString()) < 10 || Convert.ToInt32(txt_018_Interval.Text.ToString()) > 6000)
+                    if (Convert.ToInt32(txt_018_Interval.Text) < 10 || Convert.ToInt32(txt_018_Interval.Text) > 6000)
                     {
                         MessageBox.Show($"018 : time interval  is error [10,6000]", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                         return false;
                     }
                 }
-                if (txt_050_Name.Text.ToString().Length > 20 || txt_050_Password.Text.ToString().Length > 20)
+                if (txt_050_Name.Text.Length > 20 || txt_050_Password.Text.Length > 20)
                 {
                     MessageBox.Show($"050 : WiFi name and password cannot exceed 20 characters", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                     return false;
                 }
-                if (Convert.ToInt32(txt_127_Time.Text.ToString()) < 0 || Convert.ToInt32(txt_127_Time.Text.ToString()) > 6000)
+                if (Convert.ToInt32(txt_127_Time.Text) < 0 || Convert.ToInt32(txt_127_Time.Text) > 6000)
                 {
                     MessageBox.Show($"127 : time interval is error [0,6000]", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                     return false;
@@ -657,7 +657,7 @@ namespace RD06.Configure
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString());
+                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message);
             }
             MessageBox.Show($"Please check the parameters are wrong!", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
             return false;
@@ -676,11 +676,11 @@ namespace RD06.Configure
                 {
                     if (command.CommandID == "001")
                     {
-                        command.ModifyCommandContent($"*$$$$$$,001,{txt_001_Password.Text.ToString()}#");
+                        command.ModifyCommandContent($"*$$$$$$,001,{txt_001_Password.Text}#");
                     }
                     else if (command.CommandID == "004")
                     {
-                        command.ModifyCommandContent($"*$$$$$$,004,{txt_004_LowVoltage.Text.ToString()}#");
+                        command.ModifyCommandContent($"*$$$$$$,004,{txt_004_LowVoltage.Text}#");
                     }
                     else if (command.CommandID == "005")
                     {
@@ -733,7 +733,7 @@ namespace RD06.Configure
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message.ToString());
+                LogHelper.WriteLog(LogFile.Error, MethodInfo.GetCurrentMethod().DeclaringType, ex.Message);
             }
         }
 
@@ -775,7 +775,7 @@ namespace RD06.Configure
             {
                 return;
             }
-            Password = txtPassword.Text.ToString();
+            Password = txtPassword.Text;
             IsExecute = true;
             IsExecuteSucceed = false;
             Task task = new Task(() =>
@@ -1177,7 +1177,7 @@ namespace RD06.Configure
                 }
                 Command command = new Command();
                 command.CommandID = "";
-                command.ModifyCommandContent(txtCommand.Text.ToString());
+                command.ModifyCommandContent(txtCommand.Text);
                 command.IsResponse = false;
                 this._Config.WriteConfig(command);
 
@@ -1197,7 +1197,7 @@ namespace RD06.Configure
                     MessageBox.Show("Please wait for other tasks to complete!", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
-                if (txt_147_TagID.Text.ToString().Trim().Length != 8)
+                if (txt_147_TagID.Text.Trim().Length != 8)
                 {
                     MessageBox.Show($"147 : tagid is error (8 character)", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                     return;
@@ -1216,7 +1216,7 @@ namespace RD06.Configure
                 command.CommandID = commandID;
                 // Adding a tag sends 144 with the channel number from 1 to 100 (the combo value,
                 // not the index) and the 8-character ID. Replies are matched under the ID 147.
-                command.ModifyCommandContent("*$$$$$$,144," + 0 + "," + cbb_147_ChannelID.SelectedValue.ToString() + "," + txt_147_TagID.Text.ToString().Trim() + "#");
+                command.ModifyCommandContent("*$$$$$$,144," + 0 + "," + cbb_147_ChannelID.SelectedValue.ToString() + "," + txt_147_TagID.Text.Trim() + "#");
                 this._Config.WriteConfig(command);
                 Task task = new Task(() =>
                 {
@@ -1269,7 +1269,7 @@ namespace RD06.Configure
                     MessageBox.Show("Please wait for other tasks to complete!", "Message", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
-                if (txt_147_TagID.Text.ToString().Trim().Length != 8)
+                if (txt_147_TagID.Text.Trim().Length != 8)
                 {
                     MessageBox.Show($"147 : tagid is error (8 character)", "", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.No, MessageBoxOptions.DefaultDesktopOnly);
                     return;

@@ -444,9 +444,6 @@ namespace RD06.Configure
                         command.ModifyStatus((int)ExecuteState.Writing);
                     }
 
-                    this.Dispatcher.Invoke(new Action(() =>
-                    {
-                    }));
                     _Config.WriteConfig(command);
                     for (int j = 0; j < 5; j++)
                     {
@@ -462,9 +459,6 @@ namespace RD06.Configure
                     {
                         command.ModifyStatus((int)ExecuteState.WriteFailed);
                         MultipleWrite_IsExit = true;
-                        this.Dispatcher.Invoke(new Action(() =>
-                        {
-                        }));
                     }
                     // IsNext is set even after a failure so the driving loop wakes up. It then
                     // sees MultipleWrite_IsExit and leaves.
@@ -567,25 +561,24 @@ namespace RD06.Configure
         {
             try
             {
-                string cc = "";
-                cc = CommandList.First(a => a.CommandID == commandID).CommandContent;
+                string content = CommandList.First(a => a.CommandID == commandID).CommandContent;
                 // For 008 the flags are one digit string. Index 0, 3 and 6 pick single characters;
                 // for example, "1001001" gives SensorACK=1, Status=1 and ACK=1, matching the
                 // layout that UpdateAllConfig writes.
                 if (commandID == "008")
                 {
-                    string cmd = cc.Split(',')[2];
+                    string cmd = content.Split(',')[2];
                     string s = cmd.TrimEnd('#');
                     return s.Substring(index, 1);
                 }
                 else if (commandID == "147")
                 {
-                    string[] arrs = cc.Split('|')[1].Split(',');
-                    return arrs[index];
+                    string[] tags = content.Split('|')[1].Split(',');
+                    return tags[index];
                 }
                 else
                 {
-                    string cmd = cc.Split(',')[index + 2];
+                    string cmd = content.Split(',')[index + 2];
                     return cmd.TrimEnd('#');
                 }
             }
@@ -691,7 +684,7 @@ namespace RD06.Configure
                         // This produces seven digits: SensorACK, 0, 0, Status, 0, 0, ACK. For
                         // example, with all three checked the value is 1001001. GetCommandContent
                         // reads positions 0, 3 and 6.
-                        command.ModifyCommandContent($"*$$$$$$,008,{((ccb_008_SensorACK.IsChecked == true) ? 1 : 0)}{0}{0}{((ccb_008_Status.IsChecked == true) ? 1 : 0)}{0}{0}{((ccb_008_ACK.IsChecked == true) ? 1 : 0)}#");
+                        command.ModifyCommandContent($"*$$$$$$,008,{((ccb_008_SensorACK.IsChecked == true) ? 1 : 0)}00{((ccb_008_Status.IsChecked == true) ? 1 : 0)}00{((ccb_008_ACK.IsChecked == true) ? 1 : 0)}#");
                     }
                     else if (command.CommandID == "015")
                     {
@@ -719,7 +712,7 @@ namespace RD06.Configure
                     }
                     else if (command.CommandID == "147")
                     {
-                        command.ModifyCommandContent($"*$$$$$$,147,{1}#");
+                        command.ModifyCommandContent("*$$$$$$,147,1#");
                     }
                     else if (command.CommandID == "148")
                     {
@@ -1216,7 +1209,7 @@ namespace RD06.Configure
                 command.CommandID = commandID;
                 // Adding a tag sends 144 with the channel number from 1 to 100 (the combo value,
                 // not the index) and the 8-character ID. Replies are matched under the ID 147.
-                command.ModifyCommandContent("*$$$$$$,144," + 0 + "," + cbb_147_ChannelID.SelectedValue.ToString() + "," + txt_147_TagID.Text.Trim() + "#");
+                command.ModifyCommandContent("*$$$$$$,144,0," + cbb_147_ChannelID.SelectedValue.ToString() + "," + txt_147_TagID.Text.Trim() + "#");
                 this._Config.WriteConfig(command);
                 Task task = new Task(() =>
                 {
@@ -1288,7 +1281,7 @@ namespace RD06.Configure
                 command.CommandID = commandID;
                 // Delete sends 145 for the selected channel only. The 8-character check above
                 // still applies, even though the ID is not sent.
-                command.ModifyCommandContent("*$$$$$$,145," + 0 + "," + cbb_147_ChannelID.SelectedValue.ToString() + "#");
+                command.ModifyCommandContent("*$$$$$$,145,0," + cbb_147_ChannelID.SelectedValue.ToString() + "#");
                 this._Config.WriteConfig(command);
                 Task task = new Task(() =>
                 {

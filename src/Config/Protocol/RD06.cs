@@ -759,9 +759,8 @@ namespace RD06.Configure.Config.Protocol
                         { _Listener.OnWriteConfig(CommandID, false, null); }
                         return true;
                     }
-                    string strMessage = null;
                     if (_Listener != null)
-                    { _Listener.OnWriteConfig(CommandID, true, strMessage); }
+                    { _Listener.OnWriteConfig(CommandID, true, null); }
                     return true;
                 }
                 // A password error is detected only when the reply lacks the command's section

@@ -127,15 +127,15 @@ namespace RD06.Configure.Model
             {
                 _StatusImage = ((AppDomain.CurrentDomain.BaseDirectory + "/Resources /Waiting.gif").Replace('\\', '/').Replace("//", "/"));
             }
-            else if (status == 1)
+            else if (status == (int)ExecuteState.Writing)
             {
                 _StatusImage = ((AppDomain.CurrentDomain.BaseDirectory + "/Resources /Running.gif").Replace('\\', '/').Replace("//", "/"));
             }
-            else if (status == 2)
+            else if (status == (int)ExecuteState.WriteSucceed)
             {
                 _StatusImage = ((AppDomain.CurrentDomain.BaseDirectory + "/Resources /Succeed.gif").Replace('\\', '/').Replace("//", "/"));
             }
-            else if (status == 3)
+            else if (status == (int)ExecuteState.WriteFailed)
             {
                 _StatusImage = ((AppDomain.CurrentDomain.BaseDirectory + "/Resources /Error.gif").Replace('\\', '/').Replace("//", "/"));
             }
